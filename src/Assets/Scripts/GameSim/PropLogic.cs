@@ -80,8 +80,8 @@ public static class PropLogic
                                 if (!prop->data.refreshable.getCollected(j))
                                 {
                                     anyRemaining = true;
+                                    break;
                                 }
-                                break;
                             }
 
                             if (!prop->getUpgraded(0) && anyRemaining)

@@ -1,0 +1,4 @@
+// Stand-in for the DOTween tweening library: the scripts only name its namespace.
+namespace DG.Tweening
+{
+}
