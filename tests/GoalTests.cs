@@ -78,6 +78,7 @@ public unsafe class GoalTests
         Assert.Equal(long.MaxValue, PropLogic.getResearchPointsRequired(costs.Length + 3));
         Assert.Equal(0, PropLogic.getTotalSubstratesAtResearchLevel(costs[0] - 1));
         Assert.Equal(2, PropLogic.getTotalSubstratesAtResearchLevel(costs[1]));
+        Assert.Equal(costs.Length, PropLogic.getTotalSubstratesAtResearchLevel(long.MaxValue));
 
         place(SubstrateMaker);
         run(1);
@@ -87,6 +88,11 @@ public unsafe class GoalTests
         Assert.Equal(costs[2], PropLogic.getResearchPointsRequiredForNextSubstrate(world));
         Assert.Equal(costs[1] - costs[0] - 300, PropLogic.GetSecondsUntilNextSubstrate(world));
         Assert.Equal(300f / (costs[1] - costs[0]), PropLogic.GetNextSubstrateCompletion(world));
+        world.data.goalData.substratesClaimed = 0;
+        world.data.goalData.researchPointsProduced = 30;
+        Assert.Equal(30f / costs[0], PropLogic.GetNextSubstrateCompletion(world));
+        world.data.goalData.substratesClaimed = costs.Length;
+        Assert.Equal(0f, PropLogic.GetNextSubstrateCompletion(world));
     }
 
     [Fact]

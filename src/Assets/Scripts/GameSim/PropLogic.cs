@@ -818,19 +818,19 @@ public static class PropLogic
     public static float GetNextSubstrateCompletion(World world)
     {
         long pointsNeeded = getResearchPointsRequired(world.data.goalData.substratesClaimed);
-        long prevPointsNeeded = getResearchPointsRequired(world.data.goalData.substratesClaimed - 1);
+        long prevPointsNeeded = world.data.goalData.substratesClaimed > 0 ? getResearchPointsRequired(world.data.goalData.substratesClaimed - 1) : 0;
 
         long pointsDone = world.data.goalData.researchPointsProduced-prevPointsNeeded;
         long pointsRequired = pointsNeeded-prevPointsNeeded;
 
-        return (float)pointsDone / (float)pointsRequired;
+        return pointsRequired > 0 ? (float)pointsDone / (float)pointsRequired : 0f;
     }
 
     public static int getTotalSubstratesAtResearchLevel(long points)
     {
         int count = 0;
         int i = 0;
-        while (true)
+        while (i < Constants.substrateCosts.Length)
         {
             if (points < getResearchPointsRequired(i))
             {
