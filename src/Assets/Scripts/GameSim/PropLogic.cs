@@ -810,9 +810,9 @@ public static class PropLogic
         long researchPointsRequired = getResearchPointsRequired(world.data.goalData.substratesClaimed);
         long pointsRemaining = researchPointsRequired - world.data.goalData.researchPointsProduced;
 
-        long pointsProduced = calculateResearchPointsProducedPerSecond(world);
+        long pointsPerSecond = calculateResearchPointsProducedPerSecond(world);
 
-        return (double)pointsRemaining / (double)pointsProduced;
+        return (double)pointsRemaining / (double)pointsPerSecond;
     }
 
     public static float GetNextSubstrateCompletion(World world)
