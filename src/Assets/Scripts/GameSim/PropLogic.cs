@@ -181,12 +181,12 @@ public static class PropLogic
                                     return;
                                 }
 
-                                int mod = (int)(((60 * 30) / count) * 0.8f);
+                                int ticksUntilNextMake = (int)(((60 * 30) / count) * 0.8f);
                                 if (prop->getUpgraded(0))
                                 {
-                                    mod = (int)(mod * 0.8f);
+                                    ticksUntilNextMake = (int)(ticksUntilNextMake * 0.8f);
                                 }
-                                prop->data.itemMaker.nextMakeTick = (ulong)mod + world.data.currentTick;
+                                prop->data.itemMaker.nextMakeTick = (ulong)ticksUntilNextMake + world.data.currentTick;
                             }
                         }
                         break;
